@@ -70,10 +70,12 @@ namespace SolmeTix.BottomSheet.iOS
             current.DismissViewController(true, () =>
             {
                 // Pushing needs a navigation controller, so the presenter itself, its navigation
-                // controller, then the window's top navigation controller are tried in turn.
+                // controller, its selected tab, then the window's top navigation controller are tried
+                // in turn.
                 var navigationController =
                     presenter as UINavigationController
                     ?? presenter?.NavigationController
+                    ?? (presenter as UITabBarController)?.SelectedViewController as UINavigationController
                     ?? TopNavigationController();
                 if (addToBackStack)
                 {
@@ -187,8 +189,10 @@ namespace SolmeTix.BottomSheet.iOS
             // When a nested bottom sheet creates a navigation controller, the
             // child receiver is its initial content. Its presenter is the
             // content of the parent navigation controller. A directly presented
-            // page remains supported as the non-nested fallback.
-            var source = current.PresentingViewController;
+            // page remains supported as the non-nested fallback. A tab bar controller presents for
+            // its selected tab.
+            var source = (current.PresentingViewController as UITabBarController)?.SelectedViewController
+                ?? current.PresentingViewController;
             var receiver = source is UINavigationController sourceNavigation && sourceNavigation.TopViewController != null
                 ? UIViewControllerOverrides.GetViewModel(sourceNavigation.TopViewController)
                 : null;

@@ -619,6 +619,7 @@ namespace SolmeTix.BottomSheet.iOS
         public void DidShowViewController(UINavigationController navigationController, UIViewController viewController, bool animated)
         {
             _isNavigationTransitionInProgress = false;
+            TrackScrollView(viewController);
         }
         
         [Export("navigationController:willShowViewController:animated:")]

@@ -249,8 +249,17 @@ namespace UIKit
         {
         }
 
+        /// <summary>
+        /// As in UIKit, a controller inside a container presents from the outermost one.
+        /// </summary>
         public void PresentViewController(UIViewController viewControllerToPresent, bool animated, Action completionHandler)
         {
+            if (ParentViewController != null)
+            {
+                ParentViewController.PresentViewController(viewControllerToPresent, animated, completionHandler);
+                return;
+            }
+
             _presentedViewController = viewControllerToPresent;
             viewControllerToPresent._presentingViewController = this;
             viewControllerToPresent.IsBeingPresented = true;
@@ -395,6 +404,26 @@ namespace UIKit
             _shownView = top.View;
             View.AddSubview(_shownView);
             _shownView.Frame = View.Bounds;
+        }
+    }
+
+    /// <summary>
+    /// Shows its selected tab.
+    /// </summary>
+    public class UITabBarController : UIViewController
+    {
+        private UIViewController _selectedViewController;
+
+        public UIViewController SelectedViewController
+        {
+            get => _selectedViewController;
+            set
+            {
+                _selectedViewController = value;
+                value.ParentViewController = this;
+                View.AddSubview(value.View);
+                value.View.Frame = View.Bounds;
+            }
         }
     }
 

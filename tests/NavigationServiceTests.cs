@@ -121,6 +121,23 @@ namespace SolmeTix.BottomSheet.iOS.Tests
         }
 
         [Fact]
+        public void UnderATabBarThePageBeneathIsInTheSelectedTab()
+        {
+            // UIKit makes the root tab bar controller the sheet's presenter.
+            var tabs = new UITabBarController();
+            HomeNavigation.View.Window.RootViewController = tabs;
+            tabs.SelectedViewController = HomeNavigation;
+
+            Open<SheetVM>();
+            Service.CloseBottomSheet(Manager, bundle => bundle["seat"] = 12);
+            Assert.Equal(12, ((RecordingVM)ViewModel(Home)).Returned.Single()["seat"]);
+
+            Open<SheetVM>();
+            Service.CloseAndShowView<NextVM>(Manager, true);
+            Assert.IsType<NextVM>(ViewModel(HomeNavigation.TopViewController));
+        }
+
+        [Fact]
         public void WrongManagerOrNoCurrentViewThrows()
         {
             var other = new OtherManager();

@@ -7,10 +7,9 @@ namespace SolmeTix.BottomSheet.iOS.Helpers
         public static CGPoint GetCenter(this CGRect rect) => new (rect.GetMidX(), rect.GetMidY());
 
         /// <summary>
-        /// CGRect is a value type, so this changes only the local copy; the caller's rect is
-        /// unchanged.
+        /// CGRect is a value type, so the caller's rect is taken by reference and moved.
         /// </summary>
-        public static void SetCenter(this CGRect rect, CGPoint newValue) => 
+        public static void SetCenter(this ref CGRect rect, CGPoint newValue) => 
                 rect.Location = new CGPoint(newValue.X - rect.Width * 0.5, newValue.Y - rect.Height * 0.5);
 
         /// <summary>
