@@ -295,11 +295,11 @@ namespace SolmeTix.BottomSheet.iOS
             var decelerationRate = 800.0 * (verticalVelocity > 0 ? -1.0 : 1.0);
             // Projected stop = translation + v²/(2·800) in the direction of travel; 100 points at
             // 400 points per second gives 100 + 100 = 200.
-            var projectedPosition = (double)verticalTranslation - 0.5 * (double)verticalVelocity * (double)verticalVelocity / decelerationRate;
+            var projectedPosition = verticalTranslation - 0.5 * verticalVelocity * verticalVelocity / decelerationRate;
             
             // A projected stop short of half the sheet height snaps the sheet back; a fast flick
             // can dismiss from a short drag.
-            bool isLessThanHalfWay = projectedPosition / (double)PresentedView.Bounds.Height < 0.5;
+            bool isLessThanHalfWay = projectedPosition / PresentedView.Bounds.Height < 0.5;
             
             EndInteractiveTransition(isCancelled: isLessThanHalfWay);
         }
@@ -423,7 +423,7 @@ namespace SolmeTix.BottomSheet.iOS
                 topMaxOffsetY -= HeaderView.Frame.Height;
             }
 
-            var selfHeight = (NFloat)Math.Min((double)height, (double)topMaxOffsetY);
+            var selfHeight = (NFloat)Math.Min(height, topMaxOffsetY);
         
             // Sheet is bottom-aligned and full width; values are rounded up to whole pixels to
             // avoid blurry edges.

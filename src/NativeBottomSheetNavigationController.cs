@@ -101,9 +101,9 @@ namespace SolmeTix.BottomSheet.iOS
                     // Content height and chrome are combined and clamped by BottomSheetSizing
                     // against the maximum detent value UIKit supplies.
                     return (nfloat)BottomSheetSizing.ResolveHeight(
-                        (double)contentHeight,
+                        contentHeight,
                         controller.ChromeHeight,
-                        (double)context.MaximumDetentValue);
+                        context.MaximumDetentValue);
                 });
             sheet.Detents = new[] { _contentDetent };
         }
@@ -132,8 +132,8 @@ namespace SolmeTix.BottomSheet.iOS
             // The header must be re-hosted before measuring, because the top page can change
             // during layout.
             MoveHeaderToTopController();
-            var width = (double)(View?.Bounds.Width ?? 0);
-            var height = (double)(TopViewController?.PreferredContentSize.Height ?? 0) + ChromeHeight;
+            var width = View?.Bounds.Width ?? 0;
+            var height = (TopViewController?.PreferredContentSize.Height ?? 0) + ChromeHeight;
             // The half-point tolerance stops layout and detent invalidation from triggering each
             // other endlessly over sub-pixel differences.
             if (Math.Abs(width - _lastWidth) > 0.5 || Math.Abs(height - _lastHeight) > 0.5)

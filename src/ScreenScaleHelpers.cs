@@ -30,6 +30,6 @@ namespace SolmeTix.BottomSheet.iOS
         
         
         
-        public static nfloat MainScreenPixelSize() => 1 / (nfloat)UIScreen.MainScreen.Scale;
+        public static nfloat MainScreenPixelSize() => 1 / UIScreen.MainScreen.Scale;
     }
 }

@@ -11,6 +11,6 @@ namespace SolmeTix.BottomSheet.iOS.Helpers
                 self.X.IsAlmostEqual(other.X) && self.Y.IsAlmostEqual(other.Y);
 
         public static bool IsAlmostEqual(this CGPoint self, CGPoint other, nfloat error) =>
-                self.X.IsAlmostEqual(other.X, (double)error) && self.Y.IsAlmostEqual(other.Y, (double)error);
+                self.X.IsAlmostEqual(other.X, error) && self.Y.IsAlmostEqual(other.Y, error);
     }
 }

@@ -16,6 +16,6 @@ namespace SolmeTix.BottomSheet.iOS.Helpers
                 size.Width.IsAlmostEqual(toOther.Width) && size.Height.IsAlmostEqual(toOther.Height);
 
         public static bool IsAlmostEqual(this CGSize size, CGSize toOther, nfloat error) =>
-                size.Width.IsAlmostEqual(toOther.Width, (double)error) && size.Height.IsAlmostEqual(toOther.Height, (double)error);
+                size.Width.IsAlmostEqual(toOther.Width, error) && size.Height.IsAlmostEqual(toOther.Height, error);
     }
 }
