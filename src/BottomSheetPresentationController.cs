@@ -43,7 +43,7 @@ namespace SolmeTix.BottomSheet.iOS
         /// Pan translation at the moment scrolling handed over to dragging the sheet, subtracted at
         /// release so only the drag part counts.
         /// </summary>
-        CGPoint _lastContentOffsetBeforeDragging = CGPoint.Empty;
+        CGPoint _lastTranslationBeforeDragging = CGPoint.Empty;
         
         UIPercentDrivenInteractiveTransition _interactionController;
 
@@ -508,7 +508,7 @@ namespace SolmeTix.BottomSheet.iOS
             {
                 // Recorded each time scrolling still moves content, so the release keeps only the
                 // drag after the handover.
-                _lastContentOffsetBeforeDragging = scrollView.PanGestureRecognizer.TranslationInView(scrollView);
+                _lastTranslationBeforeDragging = scrollView.PanGestureRecognizer.TranslationInView(scrollView);
             }
         }
 
@@ -527,7 +527,7 @@ namespace SolmeTix.BottomSheet.iOS
                 var translation = scrollView.PanGestureRecognizer.TranslationInView(scrollView);
                 // Release velocity and net drag decide, as for a direct pan, whether the sheet
                 // closes.
-                EndInteractiveTransition(verticalVelocity: panVelocity.Y, verticalTranslation: translation.Y - _lastContentOffsetBeforeDragging.Y);
+                EndInteractiveTransition(verticalVelocity: panVelocity.Y, verticalTranslation: translation.Y - _lastTranslationBeforeDragging.Y);
             }
             else
             {
@@ -539,7 +539,7 @@ namespace SolmeTix.BottomSheet.iOS
             // Resets all drag state so the next drag starts from zero.
             _overlayTranslation = 0;
             _scrollViewTranslation = 0;
-            _lastContentOffsetBeforeDragging = default(CGPoint);
+            _lastTranslationBeforeDragging = default(CGPoint);
             _didStartDragging = false;
 
             _isDragging = false;
@@ -658,9 +658,7 @@ namespace SolmeTix.BottomSheet.iOS
             var toViewController = transitionContext.GetViewControllerForKey(UITransitionContext.ToViewControllerKey);
             
             // Gives up without completing the transition if either view is missing.
-            if (fromViewController?.View is not { } sourceView ||
-                toViewController?.View is not { } _ ||
-                sourceView is not { } fromView ||
+            if (fromViewController?.View is not { } fromView ||
                 toViewController?.View is not { } toView)
             {
                 return;
@@ -722,13 +720,13 @@ namespace SolmeTix.BottomSheet.iOS
             
             // animate
             var transitionDuration = TransitionDuration(transitionContext);
-            var completion = 0.0;
+            var delay = 0.0;
             // Linear timing keeps an interactive dismissal tracking the finger progress.
             var options = transitionContext.IsInteractive ? UIViewAnimationOptions.CurveLinear : UIViewAnimationOptions.CurveEaseInOut;
             
             // Step 1: Move main views into their places
             UIView.Animate(transitionDuration,
-                 completion,
+                 delay,
                  options,
                 () =>
                 {
@@ -759,11 +757,11 @@ namespace SolmeTix.BottomSheet.iOS
                     if (UIDevice.CurrentDevice.CheckSystemVersion(13, 0) && transitionContext.TransitionWasCancelled) // prevents the double slider animations on iOS13 on accidental dismisses
                     {
                         // Does some weird stuff to fix the location of the from view after an interactive dismissal gets cancelled.
-                        var tempFrame = sourceView.Frame;
+                        var tempFrame = fromView.Frame;
                         // Resetting then restoring the frame forces the view back into place after
                         // a cancelled interactive dismissal.
-                        sourceView.Frame = new CGRect();
-                        sourceView.Frame = tempFrame;
+                        fromView.Frame = new CGRect();
+                        fromView.Frame = tempFrame;
                     }
                 });
         }

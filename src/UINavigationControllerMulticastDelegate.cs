@@ -22,7 +22,6 @@ namespace SolmeTix.BottomSheet.iOS
             // delegate callbacks.
             var result = new MulticastDelegate.MulticastDelegate(self, new ObjCRuntime.Selector("delegate"), new ObjCRuntime.Selector("setDelegate:"));
             self.SetAssociatedObject(associatedDelegateHandle, result);
-            var tmp = self.GetAssociatedObject<NSObject>(associatedDelegateHandle);
 
             return result;
         }
